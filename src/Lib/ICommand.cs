@@ -1,0 +1,9 @@
+namespace DSMon.Lib
+{
+	/// <summary>
+	/// Marks a class that is carried as an XML command.
+	/// </summary>
+	public interface ICommand
+	{
+	}
+}
