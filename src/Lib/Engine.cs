@@ -82,29 +82,29 @@ namespace DSMon.Lib
 			{				
 				this._Enabled = value;
 				this._RefreshTimer.Enabled = _Enabled;
-				if( Settings.PeriodicReports )
+				if( Settings.PeriodicReports || Settings.ScheduledReports )
 				{
 					_EmailReportTimer.Enabled = this._Enabled;
 				}
 				else
 				{
-					_EmailReportTimer.Enabled = this._Enabled;
+					_EmailReportTimer.Enabled = false;
 				}
-				if( Settings.PeriodicAlerts )
+				if( Settings.PeriodicAlerts || Settings.ScheduledAlerts )
 				{
 					_EmailAlertTimer.Enabled = this._Enabled;
 				}
 				else
 				{
-					_EmailAlertTimer.Enabled = this._Enabled;
+					_EmailAlertTimer.Enabled = false;
 				}
-				if( Settings.PeriodicHTML )
+				if( Settings.PeriodicHTML || Settings.ScheduledHTML )
 				{
 					_HTMLAlertTimer.Enabled = this._Enabled;
 				}
 				else
 				{
-					_HTMLAlertTimer.Enabled = this._Enabled;
+					_HTMLAlertTimer.Enabled = false;
 				}
 			}
 		}
