@@ -22,6 +22,15 @@ namespace DSMon.Tests
             return item;
         }
 
+        private static void AssertIsDriveSystem(DSMonItem drive)
+        {
+            Assert.Equal(Root, drive.DriveValue);
+            Assert.Equal(20, drive.ThresholdValue);
+            Assert.Equal(ThresholdUnit.GB, drive.ThresholdUnit);
+            Assert.Equal(DiskSpaceUnit.MB, drive.DisplayUnit);
+            Assert.Equal("System", drive.Description);
+        }
+
         private static string Export(DSMonSettings settings, DSMonSettingTypes types)
         {
             StringWriter text = new StringWriter();
@@ -109,12 +118,7 @@ namespace DSMon.Tests
             Assert.Equal("dsmon@localhost", target.Sender);
             Assert.Equal(15, target.PopupDuration);
             Assert.False(target.EnableHtmlOutput);
-            DSMonItem drive = Assert.Single(loader.Drives);
-            Assert.Equal(Root, drive.DriveValue);
-            Assert.Equal(20, drive.ThresholdValue);
-            Assert.Equal(ThresholdUnit.GB, drive.ThresholdUnit);
-            Assert.Equal(DiskSpaceUnit.MB, drive.DisplayUnit);
-            Assert.Equal("System", drive.Description);
+            AssertIsDriveSystem(Assert.Single(loader.Drives));
 
             loader = Import(Export(settings, DSMonSettingTypes.All));
             loader.OverwriteSettings(target, DSMonSettingTypes.All);
@@ -146,12 +150,7 @@ namespace DSMon.Tests
             DSMonSettings back = SerializeAndBack(command).Settings;
             Assert.Equal("Disk space", back.Subject);
             Assert.Equal(ThresholdUnit.GB, back.ThresholdUnit);
-            DSMonItem drive = Assert.Single(back.MonitoredDisks);
-            Assert.Equal(Root, drive.DriveValue);
-            Assert.Equal(20, drive.ThresholdValue);
-            Assert.Equal(ThresholdUnit.GB, drive.ThresholdUnit);
-            Assert.Equal(DiskSpaceUnit.MB, drive.DisplayUnit);
-            Assert.Equal("System", drive.Description);
+            AssertIsDriveSystem(Assert.Single(back.MonitoredDisks));
 
             AlertCommand alert = new AlertCommand();
             alert.Text = "You are running out of space on drive " + Root;
