@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace DSMon
 {
@@ -356,7 +358,7 @@ namespace DSMon
         }
 
         /// <summary>
-        /// Written to the registry as a plain string value like every other string property.
+        /// Written to the registry encrypted for this machine (DPAPI) and kept as base64 text.
         /// </summary>
         [System.Xml.Serialization.XmlElement("Password"), DSMonSettingType(DSMonSettingTypes.Email)]
         public string Password
@@ -475,6 +477,18 @@ namespace DSMon
                             {
                                 pi.SetValue(s, ((string)val == "True" ? true : false), null);
                             }
+                            else if (pi.Name == "Password")
+                            {
+                                // A value that does not decrypt is a password stored as plain text.
+                                try
+                                {
+                                    val = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((string)val), null, DataProtectionScope.LocalMachine));
+                                }
+                                catch (Exception)
+                                {
+                                }
+                                pi.SetValue(s, val, null);
+                            }
                             else
                                 pi.SetValue(s, val, null);
                         }
@@ -484,6 +498,7 @@ namespace DSMon
                     }
                 }
             }
+            rk.Close();
             // Drive values are named "0", "1", ... in order; a missing index yields null, and the
             // cast exception from DSMonItem.Parse is skipped.
             rk = Registry.LocalMachine.CreateSubKey(STR_RootKey + @"\Drives");
@@ -498,6 +513,7 @@ namespace DSMon
                 { 
                 }
             }
+            rk.Close();
             return s;
         }
 
@@ -523,6 +539,8 @@ namespace DSMon
                         // as integers.
                         if (pi.PropertyType.BaseType == typeof(Enum))
                             rk.SetValue(pi.Name, val, RegistryValueKind.DWord);
+                        else if (pi.Name == "Password")
+                            rk.SetValue(pi.Name, Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes((string)val), null, DataProtectionScope.LocalMachine)));
                         else
                             rk.SetValue(pi.Name, val);
                     }

@@ -13,9 +13,9 @@ namespace DSMon
     {
         public IntPtr hIcon;
         /// <summary>
-        /// Native iIcon is an int; IntPtr matches it in size only on 32-bit processes.
+        /// Native iIcon is an int, 4 bytes in 32-bit and 64-bit processes alike.
         /// </summary>
-        public IntPtr iIcon;
+        public int iIcon;
         public uint dwAttributes;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string szDisplayName;

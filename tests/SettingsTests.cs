@@ -61,6 +61,7 @@ namespace DSMon.Tests
             engine.Settings.SMTPServer = "smtp.localdomain";
             engine.Settings.Port = 2525;
             engine.Settings.Login = true;
+            engine.Settings.Password = "s3cret";
             engine.Settings.SaveSettingsOnExit = false;
             engine.Settings.ThresholdUnit = ThresholdUnit.MB;
             engine.Settings.AlertSchedule = DayHour.H09;
@@ -74,6 +75,8 @@ namespace DSMon.Tests
             Assert.Equal("smtp.localdomain", loaded.Settings.SMTPServer);
             Assert.Equal(2525, loaded.Settings.Port);
             Assert.True(loaded.Settings.Login);
+            Assert.Equal("s3cret", loaded.Settings.Password);
+            Assert.DoesNotContain("s3cret", (string)Registry.LocalMachine.OpenSubKey(@"Software\DSMon").GetValue("Password"));
             Assert.False(loaded.Settings.SaveSettingsOnExit);
             Assert.Equal(ThresholdUnit.MB, loaded.Settings.ThresholdUnit);
             Assert.Equal(DayHour.H09, loaded.Settings.AlertSchedule);

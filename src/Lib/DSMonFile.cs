@@ -91,8 +91,10 @@ namespace DSMon.Lib
 				if (_dsMonSettingsSchema == null)
 				{
 					Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-					Stream xsdStream = asm.GetManifestResourceStream("DSMon.Lib.DSMonSettings.xsd");
-					_dsMonSettingsSchema = XmlSchema.Read(xsdStream, null);
+					using (Stream xsdStream = asm.GetManifestResourceStream("DSMon.Lib.DSMonSettings.xsd"))
+					{
+						_dsMonSettingsSchema = XmlSchema.Read(xsdStream, null);
+					}
 				}
 				return _dsMonSettingsSchema;
 			}

@@ -278,6 +278,11 @@ namespace DSMon.Lib
 				Trace.WriteLine( "" );
 				return false;
 			}
+			finally
+			{
+				mail.Dispose();
+				client.Dispose();
+			}
 			return true;
 		}
 
@@ -601,9 +606,9 @@ namespace DSMon.Lib
 				sb.Append( _SingleTagRegex.Replace( blockText, new MatchEvaluator( TagEvaluator ) ) );
 			}
 
-			// The replacement text is used as a regex substitution, so a "$" in drive data may be
-			// read as a group reference.
-			return Regex.Replace( templateText, STR_BlockPattern, sb.ToString(), RegexOptions.ExplicitCapture | RegexOptions.Singleline );
+			// The replacement text is used as a regex substitution, so each "$" in drive data is
+			// doubled to stay a literal "$".
+			return Regex.Replace( templateText, STR_BlockPattern, sb.ToString().Replace( "$", "$$" ), RegexOptions.ExplicitCapture | RegexOptions.Singleline );
 		}
 
 		/// <summary>
@@ -647,8 +652,8 @@ namespace DSMon.Lib
 		public event DSMonAlertEventHandler GenerateHTML;
 
 		/// <summary>
-		/// The timer is stopped during the send and restarted with a fresh interval, so a scheduled
-		/// report fires once per day and sends cannot overlap.
+		/// The timer is stopped during the send and restarted with a fresh interval while the engine
+		/// is enabled, so a scheduled report fires once per day and sends cannot overlap.
 		/// </summary>
 		private void _EmailReportTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
@@ -673,7 +678,7 @@ namespace DSMon.Lib
 				_EmailReportTimer.Interval =  Settings.ReportPeriod * EnumHelper.GetPeriodInMilliseconds( Settings.ReportPeriodUnit );
 			}
 
-			_EmailReportTimer.Enabled = true;
+			_EmailReportTimer.Enabled = this._Enabled;
 		}
 
 		/// <summary>
@@ -702,7 +707,7 @@ namespace DSMon.Lib
 				_EmailAlertTimer.Interval = Settings.AlertPeriod * EnumHelper.GetPeriodInMilliseconds( Settings.AlertPeriodUnit );
 			}
 
-			_EmailAlertTimer.Enabled = true;
+			_EmailAlertTimer.Enabled = this._Enabled;
 		}
 
 		/// <summary>
@@ -742,7 +747,7 @@ namespace DSMon.Lib
 				_HTMLAlertTimer.Interval = Settings.HtmlPeriod * EnumHelper.GetPeriodInMilliseconds( Settings.HTMLPeriodUnit );
 			}
 
-			_HTMLAlertTimer.Enabled = true;
+			_HTMLAlertTimer.Enabled = this._Enabled;
 		}
 
 	}
