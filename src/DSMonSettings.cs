@@ -471,15 +471,9 @@ namespace DSMon
                         object val = rk.GetValue(pi.Name);
                         if (val != null)
                         {
-                            // WriteSettings stores bools through SetValue, which saves their text
-                            // "True" or "False"; any other text reads as false.
-                            if (pi.PropertyType == typeof(bool))
+                            // A password that does not decrypt is one stored as plain text.
+                            if (pi.Name == "Password")
                             {
-                                pi.SetValue(s, ((string)val == "True" ? true : false), null);
-                            }
-                            else if (pi.Name == "Password")
-                            {
-                                // A value that does not decrypt is a password stored as plain text.
                                 try
                                 {
                                     val = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((string)val), null, DataProtectionScope.LocalMachine));
@@ -487,7 +481,12 @@ namespace DSMon
                                 catch (Exception)
                                 {
                                 }
-                                pi.SetValue(s, val, null);
+                            }
+                            // WriteSettings stores bools through SetValue, which saves their text
+                            // "True" or "False"; any other text reads as false.
+                            if (pi.PropertyType == typeof(bool))
+                            {
+                                pi.SetValue(s, ((string)val == "True" ? true : false), null);
                             }
                             else
                                 pi.SetValue(s, val, null);
