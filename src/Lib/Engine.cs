@@ -260,9 +260,8 @@ namespace DSMon.Lib
 			// credential behaviour applies.
 			if( Settings.Login )
 			{
-				NetworkCredential cred = new NetworkCredential( Settings.Username, Settings.Password );
 				client.UseDefaultCredentials = false;
-				client.Credentials = cred;
+				client.Credentials = new NetworkCredential( Settings.Username, Settings.Password );
 			}
 
 			try
@@ -296,14 +295,14 @@ namespace DSMon.Lib
 		}
 
 		/// <summary>
-		/// Loads settings from file
+		/// Loads settings from the registry
 		/// </summary>
 		public void LoadSettings()
 		{
 			_Settings = DSMonSettings.ReadSettings();
 		}
 		/// <summary>
-		/// Saves settings to file
+		/// Saves settings to the registry
 		/// </summary>
 		public void SaveSettings()
 		{
@@ -464,13 +463,13 @@ namespace DSMon.Lib
 		}
 
 		/// <summary>
-		/// Yields items as object so the callers' foreach can cast each one back to DSMonItem.
+		/// Yields the monitored drives that are past their threshold.
 		/// </summary>
-		private IEnumerable<object> TriggeredDisks()
+		private IEnumerable<DSMonItem> TriggeredDisks()
 		{
 			foreach( DSMonItem item in MonitoredDisks )
 			{
-				if( item.AlertTriggered == true )
+				if( item.AlertTriggered )
 				{
 					yield return item;
 				}
