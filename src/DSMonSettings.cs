@@ -486,7 +486,7 @@ namespace DSMon
                             // "True" or "False"; any other text reads as false.
                             if (pi.PropertyType == typeof(bool))
                             {
-                                pi.SetValue(s, ((string)val == "True" ? true : false), null);
+                                pi.SetValue(s, (string)val == "True", null);
                             }
                             else
                                 pi.SetValue(s, val, null);

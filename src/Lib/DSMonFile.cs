@@ -90,8 +90,7 @@ namespace DSMon.Lib
 				// The schema is read from the embedded resource once and cached for later loads.
 				if (_dsMonSettingsSchema == null)
 				{
-					Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-					using (Stream xsdStream = asm.GetManifestResourceStream("DSMon.Lib.DSMonSettings.xsd"))
+					using (Stream xsdStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DSMon.Lib.DSMonSettings.xsd"))
 					{
 						_dsMonSettingsSchema = XmlSchema.Read(xsdStream, null);
 					}
@@ -245,7 +244,7 @@ namespace DSMon.Lib
 		public void OverwriteSettings(DSMonSettings settings, DSMonSettingTypes settingTypes)
 		{
 			// Drives are never applied here; the caller takes them from Drives.
-			settingTypes &= (DSMonSettingTypes)(~DSMonSettingTypes.Drives);
+			settingTypes &= ~DSMonSettingTypes.Drives;
 			// Returns early when the file holds none of the requested groups, which also avoids
 			// touching _settings when the Settings element was absent.
 			if ((settingTypes & _settingTypes) == 0) return;
